@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 
 namespace vmrcleanup
@@ -48,7 +49,7 @@ namespace vmrcleanup
 					if (s.ToLower().StartsWith("/before:")) {
 						string sTime = s.Substring(8);
 						try {
-							deleteBefore = DateTime.Parse(sTime);
+							deleteBefore = DateTime.Parse(sTime, CultureInfo.InvariantCulture);
 						}
 						catch (Exception) {
 							Console.WriteLine("ERROR: \"{0}\" is invalid date", sTime);
@@ -87,7 +88,7 @@ namespace vmrcleanup
 			TimeSpan tdur = DateTime.Now - tstart;
 
 			if (vcu.nFilesDeleted == 0) {
-				Console.WriteLine("No VMR files before {0} were found",deleteBefore.ToString("M/d/yyyy"));
+				Console.WriteLine("No VMR files before {0} were found",deleteBefore.ToString("M/d/yyyy", CultureInfo.InvariantCulture));
 			}
 			else {
 				Console.WriteLine("Finished in {0} seconds",tdur.TotalSeconds);
@@ -96,7 +97,7 @@ namespace vmrcleanup
 				                  vcu.nFilesDeleted,
 				                  vcu.nDirectoriesDeleted,
 				                  (vcu.blocksDeleted+1)/2,
-				                  deleteBefore.ToString("M/d/yyyy"));
+				                  deleteBefore.ToString("M/d/yyyy", CultureInfo.InvariantCulture));
 			}
 
 		} // end Main()

@@ -10,6 +10,7 @@ namespace vmrcleanup.Tests
 	public class VMRCleanupTests : IDisposable
 	{
 		readonly string root = Path.Combine(Path.GetTempPath(), "vmrcleanup-" + Guid.NewGuid().ToString("N"));
+		string locale;
 
 		public VMRCleanupTests ()
 		{
@@ -33,6 +34,7 @@ namespace vmrcleanup.Tests
 		(int code, string output) run (params string[] args)
 		{
 			var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = root, RedirectStandardOutput = true };
+			if (locale != null) psi.Environment["LC_ALL"] = locale;
 			psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "vmrcleanup.dll"));
 			foreach (string a in args) psi.ArgumentList.Add(a);
 			using var p = Process.Start(psi);
@@ -63,6 +65,9 @@ namespace vmrcleanup.Tests
 			var (code, output) = run("/before:03/01/2024");
 			Assert.Equal(0, code);
 			Assert.Contains("Would have removed 3 files, 3 dirs, 3 kbytes before 3/1/2024", output);
+			// where the day comes first, the switch is still read and printed month first
+			locale = "de_DE.UTF-8";
+			Assert.Contains("Would have removed 3 files, 3 dirs, 3 kbytes before 3/1/2024", run("/before:03/01/2024").output);
 			Assert.Equal(6, filesLeft().Length);
 		}
 
