@@ -49,12 +49,12 @@ namespace vmrcleanup {
 		{
 			if (s.Length != 6) return false;
 			if (!isAllDigits(s)) return false;
-			int yy = (s[0]-'0') * 10 + (s[1] - '0');
-			int mm = (s[2]-'0') * 10 + (s[3] - '0');
-			int dd = (s[4]-'0') * 10 + (s[5] - '0') + 2000;
+			int mm = (s[0]-'0') * 10 + (s[1] - '0');
+			int dd = (s[2]-'0') * 10 + (s[3] - '0');
+			int yyyy = (s[4]-'0') * 10 + (s[5] - '0') + 2000;
 
 			try {
-			dt = new DateTime(dd, yy, mm);
+			dt = new DateTime(yyyy, mm, dd);
 			}
 			catch (Exception) { return false; }
 			return true;
