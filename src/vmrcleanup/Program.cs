@@ -20,9 +20,7 @@ namespace vmrcleanup
 		
 		static void Main (string[] args)
 		{
-			var asmcurr = Assembly.GetEntryAssembly();
-			var asmname = asmcurr.GetName();
-			var version = asmname.Version; 
+			var version = Assembly.GetEntryAssembly().GetName().Version;
 
 			bool bShouldDelete = false;
 			int verbose = 0;

@@ -78,8 +78,7 @@ namespace vmrcleanup {
 			foreach (FileInfo fi in topdir.GetFiles()) {
 				nFilesDeleted++;
 
-				long sz = fi.Length;
-				blocksDeleted += (sz+(blocksize-1)) / blocksize;
+				blocksDeleted += (fi.Length+(blocksize-1)) / blocksize;
 
 				if (ShouldDelete) fi.Delete();
 			}
